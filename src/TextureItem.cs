@@ -283,6 +283,9 @@ namespace DigitalColoring
 
         private void LoadHistoricalObjectCallBack(string json)
         {
+            // Like the other callbacks: an item hidden while the record loaded reloads it when shown again.
+            if (textureItemGameObject == null) { return; }
+
             if (string.IsNullOrEmpty(json))//没有Json文件（本地没有，云端也没有）--创建新文件
             {
                 // With no saved JSON, an empty history is created locally. It counts as "coloring
