@@ -37,15 +37,19 @@ namespace EngineStandIn
             if (!Quitted) Do("quit");
         }
 
-        /// <summary>Runs one command, then half a second of game time.</summary>
+        /// <summary>Runs one command, then half a second of game time; a command that can't be run says why and changes nothing.</summary>
         public static void Do(string line)
         {
-            if (Quitted) return;
             string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0) return;
-            try { Command(words[0], words.Skip(1).ToArray()); }
-            catch (Exception e) { Console.WriteLine($"{words[0]}: {e.Message}"); }
-            Frames(FramesPerCommand);
+            if (Quitted || words.Length == 0) return;
+            bool done;
+            try { done = Command(words[0], words.Skip(1).ToArray()); }
+            catch (Exception e)
+            {
+                Console.WriteLine($"{words[0]}: {e.Message}");
+                done = false;
+            }
+            if (done) Frames(FramesPerCommand);
         }
 
         static void Frames(int count)
@@ -61,24 +65,24 @@ namespace EngineStandIn
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-        /// <summary>The object named first, the numbers after it.</summary>
-        static void Command(string verb, string[] args)
+        /// <summary>The object named first, the numbers after it; false when the command can't be run.</summary>
+        static bool Command(string verb, string[] args)
         {
             int n = new Dictionary<string, int> { ["click"] = 0, ["tap"] = 2, ["drag"] = 4, ["pinch"] = 3 }.GetValueOrDefault(verb, -1);
             GameObject target = null;
             float[] at = null;
             if (n >= 0)
             {
-                if (args.Length < n + 1) { Console.WriteLine($"{verb}: OBJ and {n} numbers, please"); return; }
+                if (args.Length < n + 1) { Console.WriteLine($"{verb}: OBJ and {n} numbers, please"); return false; }
                 target = Target(string.Join(" ", args.Take(args.Length - n)));
-                if (target == null) return;
+                if (target == null) return false;
                 at = args.Skip(args.Length - n).Select(Number).ToArray();
             }
             switch (verb)
             {
                 case "click":
-                    if (target.GetComponent<Button>() is Button button) Handle(() => button.onClick.Invoke());
-                    else Console.WriteLine($"{target.name} has no Button");
+                    if (!(target.GetComponent<Button>() is Button button)) { Console.WriteLine($"{target.name} has no Button"); return false; }
+                    Handle(() => button.onClick.Invoke());
                     break;
                 case "tap":
                     var tap = Pointer(target, new Vector2(at[0], at[1]), 0);
@@ -88,17 +92,24 @@ namespace EngineStandIn
                 case "drag": Drag(target, new Vector2(at[0], at[1]), new Vector2(at[2], at[3])); break;
                 case "pinch": Pinch(target, new Vector2(at[0], at[1]), at[2]); break;
                 case "key":
-                    if (args.Length == 1 && Enum.TryParse(args[0], out KeyCode key)) Input.pressed.Add(key);
-                    else Console.WriteLine("key: no such key");
+                    if (!(args.Length == 1 && Enum.TryParse(args[0], out KeyCode key))) { Console.WriteLine("key: no such key"); return false; }
+                    Input.pressed.Add(key);
                     break;
                 case "wait": Frames((int)MathF.Round(Number(args[0]) / Time.deltaTime)); break;
-                case "dump": Dump(args.Length == 0 ? null : Target(string.Join(" ", args), false)); break;
+                case "dump":
+                    GameObject from = args.Length == 0 ? null : Target(string.Join(" ", args), false);
+                    if (args.Length > 0 && from == null) return false;
+                    foreach (GameObject root in from == null ? Engine.roots.ToArray() : new[] { from }) Dump(root.transform, 0);
+                    break;
                 case "screenshot":
                     File.WriteAllBytes(args[0], Texture2D.FromPixels(Framebuffer.Compose(), Screen.width, Screen.height).EncodeToPNG());
                     break;
                 case "quit": Application.Quit(); break;
-                default: Console.WriteLine($"{verb}: no such command (click, tap, drag, pinch, key, wait, dump, screenshot, quit)"); break;
+                default:
+                    Console.WriteLine($"{verb}: no such command (click, tap, drag, pinch, key, wait, dump, screenshot, quit)");
+                    return false;
             }
+            return true;
         }
 
         /// <summary>An object by the number dump prints, or by its path from a scene root; null, said why, when it takes no input.</summary>
@@ -180,12 +191,6 @@ namespace EngineStandIn
                 data[i].position = fingers[i];
                 Send<IPointerUpHandler>(target, h => h.OnPointerUp(data[i]));
             }
-        }
-
-        static void Dump(GameObject from)
-        {
-            if (from == null) foreach (GameObject root in Engine.roots.ToArray()) Dump(root.transform, 0);
-            else Dump(from.transform, 0);
         }
 
         static void Dump(Transform t, int depth)
