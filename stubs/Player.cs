@@ -118,7 +118,7 @@ namespace EngineStandIn
             GameObject go = int.TryParse(name, out int id) ? Engine.All().FirstOrDefault(g => g.id == id) : Find(name);
             string why = go == null ? "names no object" : !input ? null
                 : !go.activeInHierarchy ? "is not active"
-                : Blocked(go.transform) ? "lies under a CanvasGroup that blocks raycasts" : null;
+                : Blocked(go.transform) ? "lies under a CanvasGroup that takes no raycasts" : null;
             if (why == null) return go;
             Console.WriteLine($"{name} {why}");
             return null;

@@ -42,6 +42,17 @@ namespace DigitalColoring.Tests
             Do("wait 1");
         }
 
+        /// <summary>What a run printed to standard output, or to standard error.</summary>
+        public static string Printed(bool errors, Action run)
+        {
+            TextWriter original = errors ? Console.Error : Console.Out;
+            var printed = new StringWriter();
+            if (errors) Console.SetError(printed); else Console.SetOut(printed);
+            try { run(); }
+            finally { if (errors) Console.SetError(original); else Console.SetOut(original); }
+            return printed.ToString();
+        }
+
         public static void Do(params string[] commands)
         {
             foreach (string command in commands) Player.Do(command);

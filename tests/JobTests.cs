@@ -39,13 +39,7 @@ namespace DigitalColoring.Tests
         [Fact]
         public void Start_ShowsTheHomeScreenPlaysMusicAndStartsAnalytics()
         {
-            TextWriter stdout = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { Start(); }
-            finally { Console.SetOut(stdout); }
-
-            Assert.Contains("channel \"\"", output.ToString());
+            Assert.Contains("channel \"\"", Printed(false, () => Start()));
             Assert.Equal(1, Get<CanvasGroup>(Home).alpha);
             Assert.False(Get(Hud).activeSelf);
             var music = Get<AudioSource>("AudioSourceGameObject");
@@ -275,11 +269,13 @@ namespace DigitalColoring.Tests
             Play("garden_3");
             Fill(3, 512, 512);
             Fill(1, 200, 200);
-            Tap(824, 824);
+            Click(Hud + "/btn_FindPart");
+            Do("wait 1", $"tap {Id(Board)} 540 960", "wait 1");
+            Assert.Equal((1f, Vector2.zero), (Get(Board).transform.localScale.x, Get<RectTransform>(Board).anchoredPosition));
             Assert.True(Get<ParticleSystem>("Canvas/GamePanel(Clone)/effects_Completed/ effects").isPlaying);
             Assert.True(Get("Canvas/GamePanel(Clone)/effects_Completed").activeSelf);
 
-            Do("wait 3.5");
+            Do("wait 3");
             Assert.False(Get("Canvas/GamePanel(Clone)/effects_Completed").activeSelf);
             Assert.Equal(1, Get<CanvasGroup>(Completed).alpha);
             AssertColor(Yellow, Pixel(Get<RawImage>(Completed + "/Picture/rawImg_Coloring").texture, 512, 512));

@@ -116,12 +116,7 @@ namespace DigitalColoring.Tests
         [Fact]
         public void NoServer_LogsTheErrorAndKeepsTheBundledRows()
         {
-            TextWriter stderr = Console.Error;
-            var errors = new StringWriter();
-            Console.SetError(errors);
-            try { Start(); }
-            finally { Console.SetError(stderr); }
-            Assert.Contains("Could not resolve host: content-store.example", errors.ToString());
+            Assert.Contains("Could not resolve host: content-store.example", Printed(true, () => Start()));
             Assert.Equal((5, 0), (Gc.GetAlbumDict()["Garden"].Dict_TextureItem.Count, Gc.GetAlbumDict()["Sea"].Dict_TextureItem.Count));
 
             Environment.SetEnvironmentVariable("WWW_ROOT", ContentServer);
