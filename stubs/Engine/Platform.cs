@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { None, Escape }
 
     public static class Application
     {
