@@ -19,7 +19,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in All().ToList()) go.inScene = false;
+            foreach (GameObject root in roots) MarkOut(root.transform);
             roots.Clear();
             behaviours.Clear();
             coroutines.Clear();
@@ -43,9 +43,7 @@ namespace UnityEngine
         internal static void Destroy(GameObject go)
         {
             if (!go.inScene) return;
-            if (go.transform.parent == null) roots.Remove(go);
-            else go.transform.parent.children.Remove(go.transform);
-            go.transform.parentTransform = null;
+            go.transform.Detach();
             MarkOut(go.transform);
         }
 

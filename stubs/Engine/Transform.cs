@@ -59,13 +59,20 @@ namespace UnityEngine
             return t;
         }
 
+        /// <summary>Takes this object from its parent's children, or from the scene's roots.</summary>
+        internal void Detach()
+        {
+            if (parent == null) Engine.roots.Remove(gameObject);
+            else parent.children.Remove(this);
+            parentTransform = null;
+        }
+
         /// <summary>False keeps the local values, true the world position.</summary>
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 world = position;
             GameObject go = gameObject;
-            if (parent == null) Engine.roots.Remove(go);
-            else parent.children.Remove(this);
+            Detach();
             parentTransform = newParent;
             if (newParent == null) Engine.roots.Add(go);
             else newParent.children.Add(this);
