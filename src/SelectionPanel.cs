@@ -606,6 +606,7 @@ namespace DigitalColoring
                         TextureItem textureItem = dict_Album[selectedHistoricalTextureItem_HistoricalObject.AlbumName].Dict_TextureItem[selectedHistoricalTextureItem_HistoricalObject.TextureInfoName];
                         textureItem.ClearHistoricalObject();
                         panel_Main_SelectedHistoricalPanel.gameObject.SetActive(false);
+                        globalControl.GetLoadingItem().ShowLoading();
                         PlayGame(selectedHistoricalTextureItem_TextureInfo, selectedHistoricalTextureItem_HistoricalObject, selectedHistoricalTextureItem_LineDarft);
                 }
 

@@ -315,6 +315,8 @@ namespace DigitalColoring.Tests
             Play("garden_1");
             Fill(1, 256, 768);
             Click(Hud + "/btn_GoBack");
+
+            Start(data: Data);
             Click(Home + "/panel_Main/btn_Container/btn_HistoricalAlbum");
             Do("wait 0.5");
             const string grid = Home + "/panel_Main/scroll_HistoricalAlbum";
@@ -330,9 +332,9 @@ namespace DigitalColoring.Tests
             Assert.Equal("Album/garden/LineDraft/garden_1", Get<RawImage>(selected + "/Picture/rawImg_LineDarft").texture.name);
             Assert.NotNull(Get<RawImage>(selected + "/Picture/rwaImg_Coloring").texture);
             Assert.False(Get(selected + "/btn_Share").activeSelf);
-            Click(selected + "/btn_Continue");
-            Do("wait 0.5");
+            Assert.Empty(Printed(true, () => { Click(selected + "/btn_Continue"); Do("wait 0.5"); }));
             Assert.Equal("25%", Text(Progress));
+            Assert.False(Get("GamePanelCanvas/item_Loading").activeSelf);
             AssertColor(Red, Pixel(Get<RawImage>(Board + "/rawImg_Coloring").texture, 256, 768));
 
             Click(Hud + "/btn_GoBack");
