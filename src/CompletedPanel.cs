@@ -236,9 +236,8 @@ namespace DigitalColoring
 			tex.Apply();
 			string folder = Application.persistentDataPath;
 			System.DateTime currentDateTime = System.DateTime.Now;
-			// Date parts are not zero-padded, so two different moments can produce the same name,
-			// and a later save overwrites the earlier file.
-			string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString() + currentDateTime.Day.ToString() + "_" + currentDateTime.Hour.ToString() + currentDateTime.Minute.ToString() + currentDateTime.Second.ToString();
+			// Date parts are zero-padded, so saves in different seconds never share a name.
+			string fileNameByDate = currentDateTime.Year.ToString() + currentDateTime.Month.ToString("00") + currentDateTime.Day.ToString("00") + "_" + currentDateTime.Hour.ToString("00") + currentDateTime.Minute.ToString("00") + currentDateTime.Second.ToString("00");
 			string fullName = Path.Combine(Application.persistentDataPath, fileNameByDate + ".png");
 			bool isError = false;
 			try
@@ -313,6 +312,7 @@ namespace DigitalColoring
 			var find = AlbumDict.TryGetValue(selected_HistoricalObject.AlbumName, out targetAlbum);
 			if (!find)
             {
+				canvasGroup.blocksRaycasts = true;
 				GoBack();
 				return;
             }

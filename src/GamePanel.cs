@@ -594,6 +594,8 @@ namespace DigitalColoring
 
         private IEnumerator FindPart()
         {
+            // btn_FindPart lies outside canvasGroup, so a hint already moving the board is checked here.
+            if (!canvasGroup.blocksRaycasts) yield break;
             if (selectedColorId == 0 || selectedColor == new Color()) yield break;
             if (currentHistoricalObject.NumberOfPrompts <= 0) yield break;
 

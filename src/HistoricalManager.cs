@@ -79,9 +79,11 @@ namespace DigitalColoring
             {
                 Debug.LogError(www.error);
                 callBack.Invoke(null);
+                www.Dispose();
                 yield break;
             }
             callBack.Invoke(www.text);
+            www.Dispose();
         }
         public void LoadAlbumAllTextureItemHistoricalObject(string[] textureInfoNames, Action<Dictionary<string, string>> callBack)
         {
@@ -111,10 +113,12 @@ namespace DigitalColoring
                 {
                     Debug.LogError(www.error);
                     dict_texHistorical.Add(name, null);
+                    www.Dispose();
                     continue;
                 }
 
                 dict_texHistorical.Add(name, www.text);
+                www.Dispose();
 
             }
             // The callback fires only after every name has been processed, never with partial
@@ -184,9 +188,11 @@ namespace DigitalColoring
             {
                 Debug.LogError(www.error);
                 callBack.Invoke(null);
+                www.Dispose();
                 yield break;
             }
             callBack.Invoke(www.texture);
+            www.Dispose();
         }
         /// <summary>
         /// 获取32位的MD5的字符串
@@ -217,6 +223,7 @@ namespace DigitalColoring
 
             if (!Directory.Exists(path))
             {
+                callBack.Invoke(new List<HistoricalObject>());
                 yield break;
             }
             // Every file in the folder is parsed as a HistoricalObject, in the order GetFiles
@@ -235,10 +242,12 @@ namespace DigitalColoring
                 if (www.error != null)//error不为null有错误
                 {
                     Debug.LogError(www.error);
+                    www.Dispose();
                     continue;
                 }
 
                 string json = www.text;
+                www.Dispose();
                 HistoricalObject historicalObject = globalControl.ParseHistoricalObject(json);
                 list.Add(historicalObject);
             }

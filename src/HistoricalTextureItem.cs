@@ -162,6 +162,8 @@ namespace DigitalColoring
             //清空线稿纹理
             textureItemGameObject.transform.Find("rawImg_LineDraft").GetComponent<RawImage>().texture = null;
             //清空历史涂色图纹理
+            // Each show loads a new colouring texture, so the one shown is destroyed here.
+            UnityEngine.Object.Destroy(textureItemGameObject.transform.Find("rawImg_HistoricalColoring").GetComponent<RawImage>().texture);
             textureItemGameObject.transform.Find("rawImg_HistoricalColoring").GetComponent<RawImage>().texture = null;
 
             //移除点击事件
@@ -206,6 +208,8 @@ namespace DigitalColoring
                 Debug.LogError(error);
                 return;
             }
+            // Like the other callbacks: a load that ends after the item was hidden is dropped.
+            if (null == textureItemGameObject) return;
 
             // The parsed info is stored, so the next click takes the cached path.
             textureInfo = GlobalControl.Instance.ParseTextureInfo(textureinfoJson);

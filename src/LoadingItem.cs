@@ -21,7 +21,8 @@ namespace DigitalColoring
         {
             gameObject.SetActive(true);
             img_Loading.gameObject.SetActive(true);
-            // The handle is kept so HideLoading can stop this loop.
+            // The handle is kept so HideLoading can stop this loop; a loop still running is stopped first.
+            if (null != showLoadingCoroutine) StopCoroutine(showLoadingCoroutine);
             showLoadingCoroutine = StartCoroutine(ShowLoadingIEnumerator());
         }
 

@@ -64,11 +64,13 @@ namespace DigitalColoring
             if (www.error != null)
             {
                 callBack(www.error, www.text);
+                www.Dispose();
                 yield break;
             }
 
             // Each request ends in exactly one callback: error or success.
             callBack(null, www.text);
+            www.Dispose();
         }
 
         /// <summary>
@@ -96,12 +98,14 @@ namespace DigitalColoring
             if (www.error != null)
             {
                 callBack(www.error, www.text, album);
+                www.Dispose();
                 yield break;
             }
 
             // The album passed in comes back unchanged, so one callback can serve many requests
             // and still tell them apart.
             callBack(null, www.text, album);
+            www.Dispose();
         }
 
         /// <summary>
@@ -154,10 +158,12 @@ namespace DigitalColoring
                 if (www.error != null)
                 {
                     callBack(www.error, www.text);
+                    www.Dispose();
                     yield break;
                 }
 
                 callBack(null, www.text);
+                www.Dispose();
             }
             else
             {
@@ -171,6 +177,7 @@ namespace DigitalColoring
                 if (www.error != null)
                 {
                     callBack(www.error, www.text);
+                    www.Dispose();
                     yield break;
                 }
 
@@ -185,6 +192,7 @@ namespace DigitalColoring
 
                 // Stored as text, the same form the cache branch reads back.
                 File.WriteAllText(Path.Combine(cachePath, md5Str), www.text);
+                www.Dispose();
             }
         }
 
@@ -234,10 +242,12 @@ namespace DigitalColoring
                 if (www.error != null)
                 {
                     callBack(www.error, www.texture);
+                    www.Dispose();
                     yield break;
                 }
 
                 callBack(null, www.texture);
+                www.Dispose();
             }
             else
             {
@@ -251,6 +261,7 @@ namespace DigitalColoring
                 if (www.error != null)
                 {
                     callBack(www.error, www.texture);
+                    www.Dispose();
                     yield break;
                 }
 
@@ -264,6 +275,7 @@ namespace DigitalColoring
                 // Raw response bytes are cached, not the decoded texture, so the cached file is
                 // decoded again on the next read.
                 File.WriteAllBytes(Path.Combine(cachePath, md5Str), www.bytes);
+                www.Dispose();
             }
         }
 

@@ -226,6 +226,8 @@ namespace DigitalColoring
             // Textures are cleared before the object goes back to the pool, so the next item using
             // it never shows this picture.
             textureItemGameObject.transform.Find("rawImg_LineDraft").GetComponent<RawImage>().texture = null;
+            // Each show loads a new colouring texture, so the one shown is destroyed here.
+            UnityEngine.Object.Destroy(textureItemGameObject.transform.Find("rawImg_HistoricalColoring").GetComponent<RawImage>().texture);
             textureItemGameObject.transform.Find("rawImg_HistoricalColoring").GetComponent<RawImage>().texture = null;
             
                 textureItemGameObject.transform.Find("LockButton").gameObject.SetActive(false);
@@ -480,12 +482,14 @@ namespace DigitalColoring
 
         private void PalyGameCallBack(string error, string textureinfoJson)
         {
+            // Either way out without a game hides the loading shown in PlayGame.
             if (!string.IsNullOrEmpty(error))
             {
                 Debug.LogError(error);
+                GlobalControl.Instance.GetLoadingItem().HideLoading();
                 return;
             }
-            if (textureItemGameObject == null) { return; }
+            if (textureItemGameObject == null) { GlobalControl.Instance.GetLoadingItem().HideLoading(); return; }
 
             textureInfo = GlobalControl.Instance.ParseTextureInfo(textureinfoJson);
             playGame(textureInfo, historicalObject, textureItemGameObject.transform.Find("rawImg_LineDraft").GetComponent<RawImage>().texture as Texture2D);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using EngineStandIn;
 using UnityEngine;
 using Xunit;
 using static DigitalColoring.Tests.Game;
@@ -54,7 +55,7 @@ namespace DigitalColoring.Tests
             List<HistoricalObject> all = null;
             Gc.LoadAllHistorical(list => all = list);
             Do("wait 0.2");
-            Assert.Null(all);
+            Assert.Empty(all);
 
             string record = Record("garden_1", "25%", new[] { 1 }, DateTime.Now);
             Gc.SaveHistoricalObject("garden_1", record);
@@ -111,6 +112,11 @@ namespace DigitalColoring.Tests
             Do("wait 0.2");
             Assert.Equal((null, "{\"Name\":\"cached\"}"), got[3]);
             Assert.StartsWith("Could not resolve host", got[4].error);
+
+            Click(Item("sea_2"));
+            Assert.False(Get("GamePanelCanvas/item_Loading").activeSelf);
+            Do("key Escape");
+            Assert.True(Player.Quitted);
         }
 
         [Fact]
@@ -213,12 +219,18 @@ namespace DigitalColoring.Tests
         }
 
         [Fact]
-        public void NextPicture_GoesBackWhenEveryUnlockedPictureIsFinished()
+        public void NextPicture_GoesBackWhenEveryUnlockedPictureIsFinishedOrTheAlbumIsGone()
         {
             Start();
             foreach (string picture in new[] { "garden_1", "garden_4", "garden_5" })
                 Gc.SaveHistoricalObject(picture, Record(picture, "100%", new[] { 1, 2, 3, 4 }, DateTime.Now));
             FinishGarden3();
+            Click(Completed + "/btn_NextPicture");
+            Assert.Equal((0f, 1f), (Get<CanvasGroup>(Completed).alpha, Get<CanvasGroup>(Home).alpha));
+
+            TextureInfo info = Gc.ParseTextureInfo(Resources.Load<TextAsset>("Album/garden/Json/garden_1").text);
+            TextureItem.showCompletedPanel(info, Gc.ParseHistoricalObject(Record("garden_1", "100%", new[] { 1, 2, 3, 4 }, DateTime.Now).Replace("Garden", "Gone")), null);
+            Do("wait 1");
             Click(Completed + "/btn_NextPicture");
             Assert.Equal((0f, 1f), (Get<CanvasGroup>(Completed).alpha, Get<CanvasGroup>(Home).alpha));
         }

@@ -1,12 +1,13 @@
 // Engine stand-in: WWW, done at once. A file:// URL reads that file; http(s)://HOST/PATH reads
 // WWW_ROOT/HOST/PATH, where the setting WWW_ROOT names a folder standing in for the content hosts.
+// Dispose lets go of what was read.
 using System;
 using System.IO;
 using System.Text;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         readonly string url;
 
@@ -34,8 +35,10 @@ namespace UnityEngine
 
         public bool isDone => true;
         public string error { get; }
-        public byte[] bytes { get; }
+        public byte[] bytes { get; private set; }
         public string text => bytes == null ? "" : Encoding.UTF8.GetString(bytes);
         public Texture2D texture => bytes == null ? null : Texture2D.Decode(bytes, url);
+
+        public void Dispose() => bytes = null;
     }
 }
