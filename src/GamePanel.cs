@@ -376,7 +376,7 @@ namespace DigitalColoring
                 float rectSizeFactor = part.MaxR > 3 ? 100f : 200f;//过小的颜色区块上的数字使用尺寸减半，避免变形失真
                 rectTransform.sizeDelta = new Vector2(rectSizeFactor, rectSizeFactor);
                 float rectScaleFactor = part.MaxR / 100f;
-                rectTransform.localScale = (Vector2)new Vector2(rectScaleFactor, rectScaleFactor);
+                rectTransform.localScale = new Vector2(rectScaleFactor, rectScaleFactor);
                 rectTransform.anchoredPosition = new Vector2(part.CenterPoint.x, part.CenterPoint.y);
 
                 if (!dict_DigitalPart.ContainsKey(part.ColorId))

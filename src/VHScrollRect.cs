@@ -54,11 +54,11 @@ namespace DigitalColoring
                         {
                             // Page positions are spread evenly across 0..1. For example, 5 pages
                             // put page 2 at 2/4 = 0.5. With only one child this divides by zero.
-                            float hNormal = ((CurrentPage * 1f) / ((this.content.childCount - 1) * 1f)) * 1f;
+                            float hNormal = CurrentPage * 1f / (this.content.childCount - 1);
                             // Moves 10% of the remaining distance each frame and snaps once within
                             // a tenth of a page. For example, with 5 pages that is 0.025.
                             horizontalNormalizedPosition = Mathf.Lerp(horizontalNormalizedPosition, hNormal, 0.1f);
-                            if (Mathf.Abs(horizontalNormalizedPosition - hNormal) < ((1f / ((this.content.childCount - 1) * 1f)) * 1f) / 10f)
+                            if (Mathf.Abs(horizontalNormalizedPosition - hNormal) < 1f / (this.content.childCount - 1) / 10f)
                             {
                                 horizontalNormalizedPosition = hNormal;
                                 isSlide = false;
@@ -116,7 +116,7 @@ namespace DigitalColoring
             }
             else
             {
-                float hNormal = ((CurrentPage * 1f) / ((this.content.childCount - 1) * 1f)) * 1f;
+                float hNormal = CurrentPage * 1f / (this.content.childCount - 1);
                 horizontalNormalizedPosition = hNormal;
                 btnScroll.horizontalNormalizedPosition = horizontalNormalizedPosition;
                 isSlide = false;
@@ -209,11 +209,11 @@ namespace DigitalColoring
                     // A drag flips the page only when it covers at least a fifth of a page. For
                     // example, with 5 pages that is 0.05. Otherwise it stays on the page, and
                     // LateUpdate eases back.
-                    if(valueDelta>0f && Mathf.Abs(valueDelta) >= (1f / (this.content.childCount - 1) * 1f) / 5f)
+                    if(valueDelta>0f && Mathf.Abs(valueDelta) >= 1f / (this.content.childCount - 1) / 5f)
                     {
                         CurrentPage = Mathf.Min(++this.CurrentPage, this.content.childCount - 1);
                     }
-                    else if(valueDelta<0f && Mathf.Abs(valueDelta) >= (1f / (this.content.childCount - 1) * 1f) / 5f)
+                    else if(valueDelta<0f && Mathf.Abs(valueDelta) >= 1f / (this.content.childCount - 1) / 5f)
                     {
                         CurrentPage = Mathf.Max((--this.CurrentPage), 0);
                     }
