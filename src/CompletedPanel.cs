@@ -253,8 +253,7 @@ namespace DigitalColoring
 						Directory.CreateDirectory(folder);
 					}
 				}
-				var encodedJpg = tex.EncodeToPNG();
-				File.WriteAllBytes(fullName, encodedJpg);
+				File.WriteAllBytes(fullName, tex.EncodeToPNG());
 				RefreshGalleryFolder(fullName);
 			}
 			catch (Exception)
@@ -476,8 +475,7 @@ namespace DigitalColoring
 						{
 							AndroidJavaObject pluginInstance = jcU.CallStatic<AndroidJavaObject>("CreateInstance");
 							pluginInstance.Call("setContext", activity);
-							string galleryFolder = pluginInstance.Call<string>("returnGalleryFolder");
-							return galleryFolder;
+							return pluginInstance.Call<string>("returnGalleryFolder");
 						}
 					}
 				}

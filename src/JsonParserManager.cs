@@ -137,8 +137,7 @@ namespace DigitalColoring
         /// </summary>
         public TextureInfo ParseTextureInfo(string json)
         {
-            TextureInfo textureInfo = JsonMapper.ToObject<TextureInfo>(json);
-            return textureInfo;
+            return JsonMapper.ToObject<TextureInfo>(json);
         }
         /// <summary>
         /// 解析TextureInfo

@@ -33,13 +33,11 @@ namespace DigitalColoring
         public GameObject Spawn(string fullName, Transform parent = null)
         {
             // A sub-pool is created on first use of a fullName and kept for the rest of the run.
-            SubPool subPool = null;
             if (!allPools.ContainsKey(fullName))
             {
                 allPools.Add(fullName, new SubPool(fullName));
             }
-            subPool = allPools[fullName];
-            return subPool.Spawn(parent);
+            return allPools[fullName].Spawn(parent);
         }
         public void UnSpawn(GameObject go)
         {

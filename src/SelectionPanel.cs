@@ -238,7 +238,7 @@ namespace DigitalColoring
                 private void LoadAlbumData()
                 {
                         dict_Album = globalControl.GetAlbumDict();
-                        TextAsset albumConfigData = Resources.Load<TextAsset>($"Album/album_config");
+                        TextAsset albumConfigData = Resources.Load<TextAsset>("Album/album_config");
                         // Built-in albums are parsed into the shared dictionary first and their
                         // rows are created at once, so the screen fills before the network reply
                         // arrives.

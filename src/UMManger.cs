@@ -35,8 +35,7 @@ namespace DigitalColoring
             {
                 AndroidJavaClass jc = new AndroidJavaClass("android.os.Build");
                 //获取厂商
-                string kws = jc.GetStatic<string>("BRAND");
-                return kws.ToLower();
+                return jc.GetStatic<string>("BRAND").ToLower();
             }
             else if(Application.platform == RuntimePlatform.IPhonePlayer)
             {
