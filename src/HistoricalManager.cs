@@ -140,16 +140,16 @@ namespace DigitalColoring
                 Directory.CreateDirectory($"{Application.persistentDataPath}/Historical/Picture/");
             }
             //使用 减半法则 降低质量 减小体积
-            int width_Double = texture2D.width / 2;
-            int height_Double = texture2D.height / 2;
-            Texture2D texture2D_New = new Texture2D(width_Double, height_Double, TextureFormat.ARGB32,false);
-            for (int y = 0; y < height_Double; y++)
+            int width_Half = texture2D.width / 2;
+            int height_Half = texture2D.height / 2;
+            Texture2D texture2D_New = new Texture2D(width_Half, height_Half, TextureFormat.ARGB32,false);
+            for (int y = 0; y < height_Half; y++)
             {
-                for (int x = 0; x < width_Double; x++)
+                for (int x = 0; x < width_Half; x++)
                 {
                     // Samples bilinearly at normalized coordinates, so the source texture must be
                     // readable or GetPixelBilinear fails.
-                    Color color = texture2D.GetPixelBilinear((float)x / width_Double, (float)y / height_Double);
+                    Color color = texture2D.GetPixelBilinear((float)x / width_Half, (float)y / height_Half);
                     texture2D_New.SetPixel(x, y, color);
                 }
             }
