@@ -64,10 +64,10 @@ namespace DigitalColoring
             this.localPosition = localPosition;
 
             // Bounds are half of size (500), centred on the item.
-            rectXMin = -250f;
-            rectXMax = 250f;
-            rectYMin = -250f;
-            rectYMax = 250f;
+            rectXMin = -size / 2f;
+            rectXMax = size / 2f;
+            rectYMin = -size / 2f;
+            rectYMax = size / 2f;
         }
 
         /// <summary>

@@ -127,10 +127,10 @@ namespace DigitalColoring
 
             }
             // Width is 40 plus 400 per item plus 30 per gap; 3 items give 1300.
-            album.Main_Scroll_AlbumChildren.content.sizeDelta = new Vector2(40 + album.Dict_TextureItem.Count * 400 + (album.Dict_TextureItem.Count - 1) * 30, album.Main_Scroll_AlbumChildren.content.sizeDelta.y);
+            album.Main_Scroll_AlbumChildren.content.sizeDelta = new Vector2(40 + album.Dict_TextureItem.Count * TextureItem.main_Size + (album.Dict_TextureItem.Count - 1) * TextureItem.main_Spacing, album.Main_Scroll_AlbumChildren.content.sizeDelta.y);
             // Height comes from the row count rounded up: 60 plus 500 per row plus 20 per gap.
             // With 5 items that is 3 rows, 60+1500+40 = 1600.
-            album.All_Scroll_AlbumChildren.content.sizeDelta = new Vector2(album.All_Scroll_AlbumChildren.content.sizeDelta.x, album.Dict_TextureItem.Count % 2 == 0 ? 60 + album.Dict_TextureItem.Count / 2 * 500 + (album.Dict_TextureItem.Count / 2 - 1) * 20 : 60 + (album.Dict_TextureItem.Count / 2 + 1) * 500 + (album.Dict_TextureItem.Count / 2 + 1 - 1) * 20);
+            album.All_Scroll_AlbumChildren.content.sizeDelta = new Vector2(album.All_Scroll_AlbumChildren.content.sizeDelta.x, album.Dict_TextureItem.Count % 2 == 0 ? 60 + album.Dict_TextureItem.Count / 2 * TextureItem.all_Size + (album.Dict_TextureItem.Count / 2 - 1) * TextureItem.all_Spacing : 60 + (album.Dict_TextureItem.Count / 2 + 1) * TextureItem.all_Size + (album.Dict_TextureItem.Count / 2 + 1 - 1) * TextureItem.all_Spacing);
         }
         /// <summary>
         /// 解析TextureInfo

@@ -459,7 +459,7 @@ namespace DigitalColoring
                         // Content height is 60 plus 500 per row plus 20 per gap between rows. For
                         // example, 3 items make 2 rows: 60 + 1000 + 20 = 1080. With 0 items this
                         // gives 60 + 0 - 20 = 40.
-                        panel_Main_Scroll_HistoricalAlbum.content.sizeDelta = new Vector2(panel_Main_Scroll_HistoricalAlbum.content.sizeDelta.x, (index % 2 == 0) ? ((60) + (index / 2) * 500 + ((index / 2) - 1) * 20) : ((60) + (index / 2 + 1) * 500 + ((index / 2 + 1) - 1) * 20));
+                        panel_Main_Scroll_HistoricalAlbum.content.sizeDelta = new Vector2(panel_Main_Scroll_HistoricalAlbum.content.sizeDelta.x, (index % 2 == 0) ? ((60) + (index / 2) * HistoricalTextureItem.size + ((index / 2) - 1) * HistoricalTextureItem.spacing) : ((60) + (index / 2 + 1) * HistoricalTextureItem.size + ((index / 2 + 1) - 1) * HistoricalTextureItem.spacing));
                 }
 
                 private void HistoricalScrollDragEvent()
