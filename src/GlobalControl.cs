@@ -238,7 +238,7 @@ namespace DigitalColoring
             historicalManager.LoadHistoricalColoring(textureInfoName, callBack);
         }
         /// <summary>
-        /// If no save folder exists yet, the callback is never invoked.
+        /// If no save folder exists yet, the callback gets an empty list.
         /// </summary>
         public void LoadAllHistorical(Action<List<HistoricalObject>> callBack)
         {
